@@ -107,6 +107,12 @@ namespace LostAndFound
             playerName = nameField.text;
             gameObject.SetActive(true);
             loadingSpinner.gameObject.SetActive(true);
+            PhotonNetwork.ConnectUsingSettings();
+        }
+
+        public override void OnConnectedToMaster()
+        {
+            PhotonNetwork.JoinRandomOrCreateRoom();
         }
 
         public override void OnJoinedRoom()

@@ -123,7 +123,7 @@ namespace LostAndFound
                     Invoke("UpdateSaleList", 0.75f);
                 }
             }
-            else if(PhotonNetwork.IsMasterClient)
+            if (PhotonNetwork.IsMasterClient)
             {
                 GameManager.main.FreeItems(items);
             }
@@ -155,7 +155,7 @@ namespace LostAndFound
                     Invoke("UpdateSaleList", 0.75f);
                 }
             }
-            else if(PhotonNetwork.IsMasterClient)
+            if (PhotonNetwork.IsMasterClient)
             {
                 GameManager.main.FreeItems(items);
             }
