@@ -38,7 +38,7 @@ public static class Game
 
     public static void Run(float seconds)
     {
-        for (float t = 0; t < seconds - 0.001f && Application.isPlaying; t += Time.deltaTime) Engine.Frame();
+        for (float t = 0; t < seconds - 0.001f; t += Time.deltaTime) Engine.Frame();
     }
 
     /// <summary>Carries out a line of input, then tells what the screen shows.</summary>
