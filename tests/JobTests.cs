@@ -130,6 +130,7 @@ public class JobTests
         Assert.False(Game.Find("UI/TownPanel/SellButton").GetComponent<Button>().interactable);
         Assert.Equal(held.Count - sold.Count, Held().Count);
         Assert.DoesNotContain(mill.wantedItems, sold.Contains);
+        AssertEachItemInOnePlace();
 
         mill.wantedItems = new List<TradeableItemData> { Held()[0].itemData };
         TownUI.main.UpdateBuyItemList();
