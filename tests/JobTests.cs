@@ -225,7 +225,7 @@ public class JobTests
         Walk(new Vector3(3, 2));
         GameManager gm = GameManager.main;
         var copy = Object.Instantiate(Resources.Load<GameObject>("PlayerTrader")).GetComponent<PlayerTrader>();
-        copy.GetComponent<PhotonView>().TransferOwnership(new Player(2));
+        copy.GetComponent<PhotonView>().TransferOwnership(new Player());
         Game.Do("wait 0.1");
         Assert.Equal(3, copy.currentItems.Count);
         Assert.Equal(3, Held().Count);

@@ -12,11 +12,7 @@ using Photon.Realtime;
 
 namespace Photon.Realtime
 {
-    public class Player
-    {
-        public readonly int ActorNumber;
-        public Player(int actorNumber) { ActorNumber = actorNumber; }
-    }
+    public class Player { }
 }
 
 namespace Photon.Pun
@@ -71,7 +67,7 @@ namespace Photon.Pun
             AppSettings = JsonSerializer.Deserialize<AppSettings>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "PhotonServerSettings.json")), new JsonSerializerOptions { IncludeFields = true })
         };
 
-        public static readonly Player LocalPlayer = new Player(1);
+        public static readonly Player LocalPlayer = new Player();
         public static bool IsConnected { get; private set; }
         public static bool IsMasterClient => inRoom;
 

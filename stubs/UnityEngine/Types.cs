@@ -32,7 +32,6 @@ namespace UnityEngine
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
         public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-        public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y);
     }
 
     public struct Quaternion
@@ -72,7 +71,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime => 0.05f;
-        public static float time => (float)Engine.now;
     }
 
     /// <summary>Stand-in: the start sets the pointer and presses the button.</summary>
