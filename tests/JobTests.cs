@@ -120,7 +120,7 @@ public class JobTests
         var held = Held();
         var sold = mill.wantedItems.Where(d => Held().Any(i => i.itemData == d)).ToList();
         int price = sold.Sum(d => d.basePrice + 1) * 10 * (sold.Count + 1);
-        Assert.Contains($"SellButton/Text: Sell for {price}", Game.Do("wait 0"));
+        Assert.Contains($"SellButton/Text: Sell for {price}", Game.Screen());
 
         string screen = Game.Do("click UI/TownPanel/SellButton") + Game.Do("wait 1");
 
