@@ -103,6 +103,10 @@ public class JobTests
         Start();
         GoTo("Mill");
         TradeableItem mine = Held()[1], theirs = Town("Mill").currentItems[3];
+        // A second raycast target on the item, beside its background: the drop still swaps once.
+        var frame = new GameObject("Frame");
+        frame.transform.SetParent(Game.Find("UI/TownPanel/TownItems/3").transform, false);
+        frame.AddComponent<Image>().size = new Vector2(44, 44);
 
         Game.Do("drag UI/InventoryBar/Inventory/1 UI/TownPanel/TownItems/3");
 

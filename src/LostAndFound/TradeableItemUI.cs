@@ -83,6 +83,7 @@ namespace LostAndFound
                                 if (result.transform.parent != transform.parent)
                                 {
                                     TownUI.main.DoTrade(result.GetComponent<TradeableItemUI>());
+                                    break;
                                 }
                             }
                         }
