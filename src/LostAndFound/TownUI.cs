@@ -133,16 +133,16 @@ namespace LostAndFound
                 dropIcon.GetComponent<Toggle>().interactable = true;
                 dropIcon.GetComponent<Toggle>().isOn = true;
                 // swap items
-                TradeableItem myItem = toTown.item;
-                TradeableItem townItem = toMe.item;
-                int myListIdx = tradeItemList.currentItems.IndexOf(myItem);
-                int playerListIdx = PlayerInventory.main.currentItems.IndexOf(townItem);
+                TradeableItem townItem = toTown.item;
+                TradeableItem playerItem = toMe.item;
+                int townListIdx = tradeItemList.currentItems.IndexOf(townItem);
+                int playerListIdx = PlayerInventory.main.currentItems.IndexOf(playerItem);
 
-                tradeItemList.currentItems.Remove(myItem);
-                PlayerInventory.main.currentItems.Remove(townItem);
+                tradeItemList.currentItems.Remove(townItem);
+                PlayerInventory.main.currentItems.Remove(playerItem);
 
-                tradeItemList.currentItems.Insert(myListIdx, townItem);
-                PlayerInventory.main.currentItems.Insert(playerListIdx, myItem);
+                tradeItemList.currentItems.Insert(townListIdx, playerItem);
+                PlayerInventory.main.currentItems.Insert(playerListIdx, townItem);
 
                 // update server
                 PlayerInventory.main.animateRefresh = false;
