@@ -60,15 +60,15 @@ namespace LostAndFound
             StartCoroutine(HideSoldItems(items));
         }
 
-        IEnumerator HideSoldItems(List<TradeableItem> lostItems)
+        IEnumerator HideSoldItems(List<TradeableItem> soldItems)
         {
             foreach (Transform t in listRoot)
             {
                 TradeableItemUI uiItem = t.GetComponent<TradeableItemUI>();
-                if (lostItems.Contains(uiItem.item))
+                if (soldItems.Contains(uiItem.item))
                 {
 
-                    int score = (uiItem.item.itemData.basePrice + 1) * 10 * (lostItems.Count + 1);
+                    int score = (uiItem.item.itemData.basePrice + 1) * 10 * (soldItems.Count + 1);
                     PlayerTrader.myPlayer.AddScore(score);
                                 
 
