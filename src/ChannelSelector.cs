@@ -20,7 +20,7 @@ public class ChannelSelector : MonoBehaviour, IPointerClickHandler
 	/// </summary>
 	public void OnPointerClick(PointerEventData eventData)
 	{
-		ChatGui chatNewComponent = FindObjectOfType<ChatGui>();
-		chatNewComponent.ShowChannel(this.Channel);
+		ChatGui chatGui = FindObjectOfType<ChatGui>();
+		chatGui.ShowChannel(this.Channel);
 	}
 }
