@@ -40,7 +40,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job1_NameBoundsThenTheGameStarts()
+    public void NameBoundsThenTheGameStarts()
     {
         Game.Start(1);
         Game.Do("type UI/Menu/NameField Abcdefghijklmnopqrstuvwxyz");
@@ -62,7 +62,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job2_WalkingNearATownOpensItsPanelAndRoadLossesNeedFiveUnits()
+    public void WalkingNearATownOpensItsPanelAndRoadLossesNeedFiveUnits()
     {
         Start();
         var held = Held();
@@ -82,7 +82,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job3_RoadLossesAndFindsKeepEachItemInOnePlaceAndAtMostNineHeld()
+    public void RoadLossesAndFindsKeepEachItemInOnePlaceAndAtMostNineHeld()
     {
         Start();
         GameManager gm = GameManager.main;
@@ -98,7 +98,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job4_DraggingAnItemOntoATownItemSwapsThem()
+    public void DraggingAnItemOntoATownItemSwapsThem()
     {
         Start();
         GoTo("Mill");
@@ -116,7 +116,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job5_SellingWantedItemsPaysAndRenewsTheWishes()
+    public void SellingWantedItemsPaysAndRenewsTheWishes()
     {
         Start();
         GoTo("Mill");
@@ -143,7 +143,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job6_PassingAThousandWinsAndPlayAgainReloads()
+    public void PassingAThousandWinsAndPlayAgainReloads()
     {
         Start();
         PlayerTrader.myPlayer.AddScore(1000);
@@ -159,7 +159,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job7_MutedSalesPlayNothing()
+    public void MutedSalesPlayNothing()
     {
         Start();
         GoTo("Mill");
@@ -173,7 +173,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job8_QuitEndsTheGame()
+    public void QuitEndsTheGame()
     {
         Start();
         Game.Do("click UI/QuitButton");
@@ -181,7 +181,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job9_ChatNeedsAnAppIdAndShowsTheChosenChannel()
+    public void ChatNeedsAnAppIdAndShowsTheChosenChannel()
     {
         Assert.Contains("UI/Chat/Warning: <Color=Red>WARNING:</Color>", Start());
         Assert.Null(Game.Find("UI/Chat/Channels/1"));
@@ -206,7 +206,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job10_UiRaycastsHitWhatIsUnderThePointer()
+    public void UiRaycastsHitWhatIsUnderThePointer()
     {
         Start();
         GameObject chat = Game.Find("UI/Chat");
@@ -223,7 +223,7 @@ public class JobTests
     }
 
     [Fact]
-    public void Job11_OtherPlayersCopiesFollowTheOwner()
+    public void OtherPlayersCopiesFollowTheOwner()
     {
         Start();
         Walk(new Vector3(3, 2));
