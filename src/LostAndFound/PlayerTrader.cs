@@ -211,8 +211,7 @@ namespace LostAndFound
                 if (!Utils.UIUtils.IsPointerOverUIObject(Input.mousePosition))
                 {
                     RaycastHit hit;
-                    Vector3 input = Input.mousePosition ;
-                    Ray ray = Camera.main.ScreenPointToRay(input);
+                    Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
                     if (Physics.Raycast(ray, out hit, 500, 1 << 8))
                     {
                         Vector3 target = hit.point;
